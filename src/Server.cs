@@ -78,11 +78,13 @@ public class Server : MonoBehaviour {
 					byte errorInfo;
 					NetworkTransport.GetConnectionInfo(recHostID, recConnectionID, out IP, out port, out networkID, out node, out errorInfo);
 					IP = IP.Remove(0, 7);
-					// A repeated sign-in adds a second entry; nothing removes entries on
-					// disconnect.
-					connections.Add(recConnectionID);
-					IPs.Add(IP);
-					ports.Add(port);
+					// A repeated sign-in keeps the one entry; a disconnect removes it.
+					if(!this.connections.Contains(recConnectionID))
+					{
+						connections.Add(recConnectionID);
+						IPs.Add(IP);
+						ports.Add(port);
+					}
 				}
 				else
 				{
@@ -98,6 +100,16 @@ public class Server : MonoBehaviour {
 					}
 				}
 				break;
+			}
+		}
+		else if(NetworkEventType.DisconnectEvent == recNetworkEvent)
+		{
+			int index = this.connections.IndexOf(recConnectionID);
+			if(index >= 0)
+			{
+				this.connections.RemoveAt(index);
+				this.IPs.RemoveAt(index);
+				this.ports.RemoveAt(index);
 			}
 		}
 	}

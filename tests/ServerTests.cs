@@ -94,6 +94,7 @@ public class ServerTests {
 		Assert.Equal(0, asker.Available);
 
 		Send(first, Command(2, true));
+		Send(first, Command(2, true));
 		Send(second, Command(2, true));
 		Frames();
 		Send(asker, Command(2, false));
@@ -105,6 +106,16 @@ public class ServerTests {
 			Assert.Equal("127.0.0.1", reply.readString());
 			Assert.Equal(((IPEndPoint)player.Client.LocalEndPoint).Port, reply.readInt());
 		}
+		Assert.Equal(0, asker.Available);
+
+		second.Close();
+		Frames();
+		Send(asker, Command(2, false));
+		Frames();
+		Buffer left = Read(asker);
+		left.readInt();
+		left.readString();
+		Assert.Equal(((IPEndPoint)first.Client.LocalEndPoint).Port, left.readInt());
 		Assert.Equal(0, asker.Available);
 	}
 }

@@ -39,7 +39,7 @@ public class Server : MonoBehaviour {
 		int recHostID, recConnectionID, recChannelID, receivedSize;
 		byte error;
 		byte[] buffer = new byte[1024];
-		int size = 1024;
+		int size = buffer.Length;
 
 		NetworkEventType recNetworkEvent = NetworkTransport.Receive(out recHostID, out recConnectionID, out recChannelID, buffer, size, out receivedSize, out error);
 

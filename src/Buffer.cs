@@ -81,8 +81,7 @@ public class Buffer {
 	public void writeString(string value)
 	{
 		this.writeInt(value.Length);
-		char[] chars = value.ToCharArray();
-		foreach(char character in chars)
+		foreach(char character in value)
 		{
 			this.writeChar(character);
 		}
@@ -130,7 +129,6 @@ public class Buffer {
 		{
 			chars[i] = this.readChar();
 		}
-		string value = new string(chars);
-		return value;
+		return new string(chars);
 	}
 }
